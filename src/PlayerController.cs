@@ -137,6 +137,7 @@ public class PlayerController : MonoBehaviour
         isPlayerTurn = false;
         // Paid up front, before the build coroutine runs.
         resource -= templePrice;
+        UpdateResUI();
         yield return grid.BuildTempleCoroutine(obj);
         IsTurnFinished = true;
     }
@@ -145,6 +146,7 @@ public class PlayerController : MonoBehaviour
     {
         isPlayerTurn = false;
         resource -= towerPrice;
+        UpdateResUI();
 
         yield return grid.BuildTowerCoroutine(obj);
         IsTurnFinished = true;
