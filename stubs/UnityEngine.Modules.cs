@@ -106,7 +106,7 @@ namespace UnityEngine
         public void Stop()
         {
             isPlaying = false;
-            Console.WriteLine($"[sound] {name} stops {clip?.name}");
+            Console.WriteLine($"[sound] {name} stops {clip?.name} at volume {volume:0.##}");
         }
 
         public void PlayOneShot(AudioClip clip, float volumeScale) =>
