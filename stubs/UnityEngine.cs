@@ -237,10 +237,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value); }
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
-
         public Vector3 position
         {
             get => _parent == null ? localPosition : _parent.position + localPosition;
