@@ -30,6 +30,7 @@ public class AudioManager : MonoBehaviour
 
     AudioClip currentMusic;
     bool isMusicPlaying;
+    float musicVolume = 1f;
 
     [SerializeField] private float fadeDuration = 1f;
 
@@ -99,6 +100,7 @@ public class AudioManager : MonoBehaviour
         if (fadeCoroutine != null)
             StopCoroutine(fadeCoroutine);
 
+        currentMusic = null;
         fadeCoroutine = StartCoroutine(FadeOutMusic());
     }
 
@@ -129,13 +131,12 @@ public class AudioManager : MonoBehaviour
         float timer = 0f;
         while (timer < fadeDuration)
         {
-            // The fade-in always ramps from 0 to 1 and finishes at 1, whatever was set through
-            // SetMusicVolume.
-            musicSource.volume = Mathf.Lerp(0f, 1f, timer / fadeDuration);
+            // The fade-in ramps from 0 to the volume last set through SetMusicVolume.
+            musicSource.volume = Mathf.Lerp(0f, musicVolume, timer / fadeDuration);
             yield return null;
             timer += Time.deltaTime;
         }
-        musicSource.volume = 1f;
+        musicSource.volume = musicVolume;
     }
 
     private IEnumerator FadeOutMusic()
@@ -220,6 +221,7 @@ public class AudioManager : MonoBehaviour
 
     public void SetMusicVolume(float volume)
     {
+        musicVolume = volume;
         musicSource.volume = volume;
     }
 

@@ -156,11 +156,11 @@ public class GridData
         AddToEnemyZone(cell.x, cell.y);
 
         // Re-fetches the array instance, so removal matches by reference even if a copy with the
-        // same coordinates was passed.
+        // same coordinates was passed. Every copy goes, since blessing can list a cell twice.
         cell = GetCell(cell.x, cell.y);
 
         if (playerZone.Contains(cell))
-            playerZone.Remove(cell);
+            playerZone.RemoveAll(c => c == cell);
     }
 
     public void AddToEnemyZone(int x, int y)
@@ -177,7 +177,7 @@ public class GridData
         cell = GetCell(cell.x, cell.y);
 
         if (enemyZone.Contains(cell))
-            enemyZone.Remove(cell);
+            enemyZone.RemoveAll(c => c == cell);
     }
     
     public void UpdatePlayerInvasion()

@@ -101,5 +101,8 @@ public class MenuTests
         Assert.Equal(0.4f, AudioManager.Instance.GetMusicVolume());
         Assert.Contains("music: music-calm at 0.4   sfx volume: 0.5", Host.Screen());
         Assert.Contains("plays click once at volume 0.45", output);
+
+        Play("press AudioManager.PlayRandomMusic", "wait 2.2");
+        Assert.Equal(0.4f, AudioManager.Instance.GetMusicVolume());
     }
 }

@@ -115,6 +115,7 @@ public class TurnTests
         UntilPlayerTurn();
         Play("press PlayerController.SetBuildTempleAction", "click 2 0");
         Assert.Equal(0, Host.player.resource);
+        Assert.Contains("resource: 0 ", Host.Screen());
         var grid = Host.grid.gridData;
         var block = grid.cells.Cast<CellData>().Where(c => c.x >= 1 && c.x <= 3 && c.y <= 1).ToList();
         Assert.All(block, c => Assert.True(c.affil == Affil.Player && c.isBlocked && Cell(c.x, c.y).playerVisual.activeSelf));
@@ -124,6 +125,10 @@ public class TurnTests
         Cell(2, 0).build.TakeDamage(20);
         Assert.Null(Cell(2, 0).build);
         Assert.All(block, c => Assert.False(c.isBlocked));
+
+        // (2, 0) is listed twice, invaded and blessed: the enemy takes it from the player's zone.
+        grid.EnemyInvasion(grid.GetCell(2, 0));
+        Assert.DoesNotContain(grid.GetCell(2, 0), grid.playerZone);
     }
 
     [Fact]
