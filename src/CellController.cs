@@ -35,7 +35,7 @@ public class CellController : MonoBehaviour
         build.SetController(this);
     }
 
-    public void SetOder(int ord)
+    public void SetOrder(int ord)
     {
         neutralVisual.GetComponent<SpriteRenderer>().sortingOrder = ord;
         playerVisual.GetComponent<SpriteRenderer>().sortingOrder = ord;

@@ -195,7 +195,7 @@ public class GridController : MonoBehaviour
     /// Towers fire one after another, each awaiting its animation before dealing damage. Once the
     /// target's build is gone, the remaining towers stop instead of firing at an empty cell.
     /// </summary>
-    public IEnumerator PlayerAttackCoroutione(CellController obj)
+    public IEnumerator PlayerAttackCoroutine(CellController obj)
     {
         var towers = GetPlayerTowersInRange(obj, Affil.Player);
         foreach (var tower in towers)
@@ -213,7 +213,7 @@ public class GridController : MonoBehaviour
         }
     }
 
-    public IEnumerator PlayerInvasionCoroutione(CellController obj)
+    public IEnumerator PlayerInvasionCoroutine(CellController obj)
     {
         gridData.PlayerInvasion(obj.cellData);
         UpdateInvasionOnScene();
@@ -295,7 +295,7 @@ public class GridController : MonoBehaviour
                 var cellController = Instantiate(cellPrefab, point, Quaternion.identity, cellsRoot);
                 // Rows nearer the bottom get the larger value: on a 10-high grid, row 0 gets 10
                 // and row 9 gets 1.
-                cellController.SetOder(height - y);
+                cellController.SetOrder(height - y);
                 cellController.SetData(cell);
                 cellControllers[x, y] = cellController;
             }
@@ -326,7 +326,7 @@ public class GridController : MonoBehaviour
         Tower tower = Instantiate(basePrefab, transform.position + new Vector3(0.5f, 0.5f, 0), Quaternion.identity, transform);
         tower.GetComponent<Tower>().SetView(Affil.Player);
         // Losing the player base ends the game as a loss.
-        tower.OnDeath.AddListener(G.main.PlayerLoose);
+        tower.OnDeath.AddListener(G.main.PlayerLose);
         cellControllers[0, 0].CreateBuild(tower, BuildType.Base);
         cellControllers[1, 0].CreateBuild(tower, BuildType.Base);
         cellControllers[0, 1].CreateBuild(tower, BuildType.Base);

@@ -137,7 +137,7 @@ public class Main : MonoBehaviour
     /// <summary>
     /// Оголошує поразку гравця.
     /// </summary>
-    public void PlayerLoose()
+    public void PlayerLose()
     {
         isGameFinished = true;
         lose.SetActive(true);

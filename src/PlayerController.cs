@@ -155,14 +155,14 @@ public class PlayerController : MonoBehaviour
     private IEnumerator Attack(CellController obj)
     {
         isPlayerTurn = false;
-        yield return grid.PlayerAttackCoroutione(obj);
+        yield return grid.PlayerAttackCoroutine(obj);
         IsTurnFinished = true;
     }
 
     private IEnumerator Invasion(CellController obj)
     {
         isPlayerTurn = false;
-        yield return grid.PlayerInvasionCoroutione(obj);
+        yield return grid.PlayerInvasionCoroutine(obj);
         // The sound plays after the cell's animated refresh has finished.
         AudioManager.Instance.PlayPlayerInvasion();
         IsTurnFinished = true;
