@@ -71,7 +71,6 @@ public abstract class BaseBuild : MonoBehaviour
     public virtual void UpdateHealthBar()
     {
         // maxHP must be non-zero, or the fill becomes NaN or infinite.
-        var n = (float)HP / (float)maxHP;
-        Bar.fillAmount = n;
+        Bar.fillAmount = HP / maxHP;
     }
 }

@@ -45,12 +45,12 @@ public class GridController : MonoBehaviour
             for (int y = 0; y < 2; y++)
             {
                 var cell = gridData.GetCell(x, y);
-                gridData.GetCell(x, y).affil = Affil.Player;
+                cell.affil = Affil.Player;
                 gridData.AddToPlayerZone(x, y);
                 GetController(cell).SetData(cell);
 
                 cell = gridData.GetCell(width - 1 - x, height - 1 - y);
-                gridData.GetCell(width - 1 - x, height - 1 - y).affil = Affil.Enemy;
+                cell.affil = Affil.Enemy;
                 gridData.AddToEnemyZone(width - 1 - x, height - 1 - y);
                 GetController(cell).SetData(cell);
 
@@ -271,7 +271,7 @@ public class GridController : MonoBehaviour
     {
         // Only colliders on interactableLayer are hit. Returns null on a miss or when the hit
         // object has no CellController.
-        var hit = Physics2D.GetRayIntersection(Camera.main.ScreenPointToRay(Input.mousePosition), Mathf.Infinity, (int)interactableLayer);
+        var hit = Physics2D.GetRayIntersection(Camera.main.ScreenPointToRay(Input.mousePosition), Mathf.Infinity, interactableLayer);
         if (hit.collider)
         {
             return hit.collider.GetComponent<CellController>();
@@ -324,7 +324,7 @@ public class GridController : MonoBehaviour
         // Tower instance is registered on all four controllers, so damage from any of those cells
         // hits the one base.
         Tower tower = Instantiate(basePrefab, transform.position + new Vector3(0.5f, 0.5f, 0), Quaternion.identity, transform);
-        tower.GetComponent<Tower>().SetView(Affil.Player);
+        tower.SetView(Affil.Player);
         // Losing the player base ends the game as a loss.
         tower.OnDeath.AddListener(G.main.PlayerLose);
         cellControllers[0, 0].CreateBuild(tower, BuildType.Base);
@@ -339,7 +339,7 @@ public class GridController : MonoBehaviour
         // The mirrored centre is (width-1.5, height-1.5), between columns and rows width-2 and
         // width-1.
         tower = Instantiate(basePrefab, transform.position + new Vector3(width - 1.5f, height - 1.5f, 0), Quaternion.identity, transform);
-        tower.GetComponent<Tower>().SetView(Affil.Enemy);
+        tower.SetView(Affil.Enemy);
         tower.OnDeath.AddListener(G.main.PlayerWin);
         cellControllers[width - 1, height - 1].CreateBuild(tower, BuildType.Base);
         cellControllers[width - 2, height - 1].CreateBuild(tower, BuildType.Base);
@@ -463,7 +463,7 @@ public class GridController : MonoBehaviour
 
         Tower tower = Instantiate(towerPrefab, point, Quaternion.identity, obj.transform);
         obj.CreateBuild(tower, BuildType.Tower);
-        tower.GetComponent<Tower>().SetView(Affil.Enemy);
+        tower.SetView(Affil.Enemy);
         obj.ChangeVisual(cell.affil);
         AudioManager.Instance.PlayRockSFX();
         yield return null;

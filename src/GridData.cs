@@ -106,8 +106,7 @@ public class GridData
                     {
                         neighbor.isBlocked = true;
                         neighbor.affil = Affil.Player;
-                        cells[nx, ny] = neighbor;
-                        playerZone.Add(cells[nx, ny]);
+                        playerZone.Add(neighbor);
                     }
                 }
             }
