@@ -158,8 +158,7 @@ public class GridData
         // same coordinates was passed. Every copy goes, since blessing can list a cell twice.
         cell = GetCell(cell.x, cell.y);
 
-        if (playerZone.Contains(cell))
-            playerZone.RemoveAll(c => c == cell);
+        playerZone.RemoveAll(c => c == cell);
     }
 
     public void AddToEnemyZone(int x, int y)
@@ -175,8 +174,7 @@ public class GridData
 
         cell = GetCell(cell.x, cell.y);
 
-        if (enemyZone.Contains(cell))
-            enemyZone.RemoveAll(c => c == cell);
+        enemyZone.RemoveAll(c => c == cell);
     }
     
     public void UpdatePlayerInvasion()
